@@ -1,0 +1,8 @@
+namespace DownloadManager
+{
+    public enum DLType
+    {
+        DL_SOLVITRA,
+        DL_ARVATO
+    }
+}

@@ -1,0 +1,4 @@
+namespace DownloadManager
+{
+    public delegate void DownloaderStop(bool pause);
+}

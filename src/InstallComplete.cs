@@ -1,0 +1,4 @@
+namespace DownloadManager
+{
+    public delegate void InstallComplete(bool succeeded, string localFilename, string friendlyName, string skuName, int exitCode);
+}

@@ -1,0 +1,4 @@
+namespace DownloadManager
+{
+    public delegate void InstallError(string localFilename, string friendlyName, string errorCode);
+}

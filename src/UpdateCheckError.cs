@@ -1,0 +1,4 @@
+namespace DownloadManager
+{
+    public delegate void UpdateCheckError(string errorString, PatchCheckType checkType);
+}

@@ -1,0 +1,8 @@
+namespace DownloadManager
+{
+    public enum UpdateType
+    {
+        UT_MANDATORY,
+        UT_OPTIONAL
+    }
+}
