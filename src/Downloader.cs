@@ -225,13 +225,12 @@ namespace DownloadManager
                 {
                     // This downloader takes the patch's DownloadToken instead of a URL and a local
                     // file name.
-                    ArvatoDownloader.DownloadFile(CurrentPatch.DownloadToken, "", true);
+                    ArvatoDownloader.DownloadFile(CurrentPatch.DownloadToken, "", true, CurrentPatch.RequiresRestart);
                     ArvatoDownloader.Start();
                 }
                 else
                 {
-                    SolvitraDownloader.DownloadFile
-                        (CurrentPatch.PatchURL, CurrentPatch.LocalFilename, CurrentPatch.UpdateProgress,CurrentPatch.RequiresRestart);
+                    SolvitraDownloader.DownloadPatch(CurrentPatch);
                     SolvitraDownloader.Start();
                 }
             }

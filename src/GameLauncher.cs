@@ -232,7 +232,7 @@ namespace DownloadManager
 
             gameProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(executablePath);
             gameProcess.StartInfo.FileName = executablePath + "\\LANLauncher.exe";
-            gameProcess.StartInfo.Arguments = "-SkipPatchCheck";
+            gameProcess.StartInfo.Arguments = "-SkipPatchCheck " + gameCommandlineArguments;
 
             try
             {

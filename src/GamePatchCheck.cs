@@ -121,7 +121,7 @@ namespace DownloadManager
 
 		public void XMLDownloadCompleteDev( DownloadCompleteStatus status, string filenameParam )
 		{
-			if ( status == DownloadCompleteStatus.DCS_SUCCESS )
+			if ( status == DownloadCompleteStatus.DL_STATUS_COMPLETE )
 			{
 				// The state moves forward only from DOWNLOADING_XML, so a late callback cannot
 				// overwrite an error or a later state.
@@ -158,7 +158,7 @@ namespace DownloadManager
 		// Prod Version check
 		public void XMLDownloadComplete( DownloadCompleteStatus status, string filename )
 		{
-			if ( status == DownloadCompleteStatus.DCS_SUCCESS )
+			if ( status == DownloadCompleteStatus.DL_STATUS_COMPLETE )
 			{
 				if( checkState == PatchCheckState.PC_DOWNLOADING_XML )
 				{

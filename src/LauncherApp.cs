@@ -8,8 +8,6 @@ using Microsoft.Win32;
 
 namespace DownloadManager
 {
-	public delegate void ExitAppCallback();
-
 	public static class LauncherApp 
 	{
 		#region Public members
@@ -46,6 +44,7 @@ namespace DownloadManager
             Installer.Instance.InstallRestartCallback += new InstallRestart(InstallRestart);
 			UpdateChecker.Instance.PatchUpdateErrorCallback += new UpdateCheckError(UpdateCheckError);
             UpdateChecker.Instance.PatchCheckCompleteCallback += new UpdateCheckComplete(UpdateCheckComplete);
+            GameLauncher.Instance.LauncherErrorCallback += new LauncherError(LauncherError);
 
 			GameCommunicationTimer = new System.Threading.Timer(new System.Threading.TimerCallback(GameCommunicationTimerCallback), null, 0, 5000);
 
@@ -420,6 +419,12 @@ namespace DownloadManager
             Exit();
         }
 
+		private static void LauncherError(string errorCode)
+		{
+			ErrorForm.SetState(false, false);
+			ThrowError(errorCode);
+		}
+
 		private static void UpdateCheckError(string errorString, PatchCheckType type)
 		{
 			ErrorForm.SetState(true, true);
@@ -476,7 +481,7 @@ namespace DownloadManager
 		{
 			MainForm.CompleteDownload();
 
-            if (completeStatus == DownloadCompleteStatus.DL_STATUS_SUCCESS)
+            if (completeStatus == DownloadCompleteStatus.DL_STATUS_COMPLETE)
             {
                 if (CurrentPatch.IsArvatoDownload)
                 {

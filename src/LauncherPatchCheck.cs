@@ -92,7 +92,7 @@ namespace DownloadManager
 
         public void XMLDownloadCompleteDev(DownloadCompleteStatus status, string filenameParam)
         {
-            if (status != DownloadCompleteStatus.DL_STATUS_SUCCESS)
+            if (status != DownloadCompleteStatus.DL_STATUS_COMPLETE)
             {
                 Downloader.Instance.RemoveEventHandlers(new DownloadComplete(this.XMLDownloadCompleteDev), new DownloadError(this.XMLDownloadErrorDev), null);
 
@@ -127,7 +127,7 @@ namespace DownloadManager
 
         public void XMLDownloadComplete(DownloadCompleteStatus status, string filename)
         {
-            if (status != DownloadCompleteStatus.DL_STATUS_SUCCESS)
+            if (status != DownloadCompleteStatus.DL_STATUS_COMPLETE)
             {
                 ThrowError("ErrorBadXML");
             }

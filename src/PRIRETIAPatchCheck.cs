@@ -129,7 +129,7 @@ namespace DownloadManager
 		
 		public void XMLDownloadCompleteDev(DownloadCompleteStatus status, string filenameParam)
 		{
-			if (status != DownloadCompleteStatus.DC_SUCCESS)
+			if (status != DownloadCompleteStatus.DL_STATUS_COMPLETE)
 			{
                 Downloader.Instance.RemoveEventHandlers(XMLDownloadCompleteDev, XMLDownloadErrorDev, null);
 
@@ -165,7 +165,7 @@ namespace DownloadManager
 		
 		public void XMLDownloadComplete(DownloadCompleteStatus status, string filename)
         {
-			if (status != DownloadCompleteStatus.DC_SUCCESS)
+			if (status != DownloadCompleteStatus.DL_STATUS_COMPLETE)
 			{
 				// error downloading the xml file.
 				ThrowError("ErrorBadXML");

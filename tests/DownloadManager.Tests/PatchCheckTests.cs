@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace DownloadManager.Tests
+{
+    public class PatchCheckTests
+    {
+        private static string Releases(params string[] versions)
+        {
+            string releases = "";
+            foreach (string version in versions)
+            {
+                releases += "<Release version='" + version + "'><Patch endVersion='" + version + "' patchFile='https://patches.example/p" + version +
+                    ".exe' localFileName='sub/p" + version + ".exe' commandlineArguments='/silent' patchType='Mandatory' SHA1Hash='abc'/></Release>";
+            }
+            return "<SolvitraPatches><Skus><Sku id='english'><Releases><Release version='9.0'><Patch/></Release></Releases></Sku>" +
+                "<Sku id='" + Localization.Instance.GetProductSku() + "'><Releases>" + releases + "</Releases></Sku></Skus></SolvitraPatches>";
+        }
+
+        private static void WriteList(string name, string xml)
+        {
+            File.WriteAllText(Path.Combine(Path.GetTempPath(), name), xml);
+        }
+
+        [Fact]
+        public void GamePatchesNewerThanTheGameAreToInstallInVersionOrder()
+        {
+            GameLauncher.Instance.Init("");
+            GamePatchCheck check = new GamePatchCheck();
+            WriteList("lanoire_version.xml", Releases("1.0.2675.0", "1.0.2600.0"));
+
+            check.ParseXML();
+            check.CheckExecutableVersions();
+
+            Assert.Equal(PatchCheckState.PC_CHECK_COMPLETE, check.CheckState);
+            Assert.False(check.UpToDate);
+            Assert.Equal(2, check.Patches.Count);
+            Assert.Equal(new Version("1.0.2600.0"), check.Patches[0].Version);
+            Assert.True(check.Patches[0].Installed);
+            Patch patch = check.Patches[1];
+            Assert.False(patch.Installed);
+            Assert.Equal(UpdateType.UT_MANDATORY, patch.UpdateType);
+            Assert.Equal(Path.Combine(Path.GetTempPath(), "p1.0.2675.0.exe"), patch.LocalFilename);
+            Assert.Equal("/silent", patch.CommandlineArguments);
+            Assert.Equal("abc", patch.SHA1Hash);
+        }
+
+        [Fact]
+        public void OnlyTheNewestLauncherPatchIsKept()
+        {
+            LauncherPatchCheck check = new LauncherPatchCheck();
+            WriteList("launcher_version.xml", Releases("2.0.0.0", "0.9.0.0", "1.5.0.0"));
+
+            check.ParseXML();
+            check.CheckExecutableVersions();
+
+            Patch patch = Assert.Single(check.Patches);
+            Assert.Equal(new Version("2.0.0.0"), patch.Version);
+            Assert.False(patch.Installed);
+            Assert.Equal(PatchType.PT_LAUNCHER, patch.PatchType);
+            Assert.Equal("/Silent /waitforprocess LANPatcher.exe", patch.CommandlineArguments);
+        }
+
+        [Fact]
+        public void AListWithoutSkusIsBadXml()
+        {
+            GamePatchCheck check = new GamePatchCheck();
+            WriteList("lanoire_version.xml", "<SolvitraPatches/>");
+
+            check.ParseXML();
+
+            Assert.Equal(PatchCheckState.PC_ERROR, check.CheckState);
+            Assert.Equal("ErrorBadXML", check.Error);
+        }
+
+        /// <summary>
+        /// Against the stand-in server: the launcher is up to date, the online-services client and
+        /// the game each have one patch, and the online-services patch is mandatory.
+        /// </summary>
+        [Fact]
+        public void UpdateCheckerGathersThePatchesOfAllThreeChecks()
+        {
+            GameLauncher.Instance.Init("");
+            Downloader.Instance.Init();
+            bool? updatesAvailable = null;
+            UpdateType updateType = UpdateType.UT_OPTIONAL;
+            UpdateCheckComplete complete = delegate(bool available, UpdateType type) { updatesAvailable = available; updateType = type; };
+            UpdateChecker.Instance.PatchCheckCompleteCallback += complete;
+            try
+            {
+                UpdateChecker.Instance.CheckForUpdates();
+                StandIns.WaitFor(() => !UpdateChecker.Instance.IsCheckingUpdates, delegate
+                {
+                    Downloader.Instance.Update();
+                    UpdateChecker.Instance.Update();
+                });
+            }
+            finally
+            {
+                UpdateChecker.Instance.PatchCheckCompleteCallback -= complete;
+            }
+
+            Assert.True(updatesAvailable);
+            Assert.Equal(UpdateType.UT_MANDATORY, updateType);
+            Assert.Equal(new[] { PatchType.PT_SCUI, PatchType.PT_GAME },
+                UpdateChecker.Instance.PatchesToInstall.ConvertAll(p => p.PatchType).ToArray());
+            Patch onlineServices = UpdateChecker.Instance.PatchesToInstall[0];
+            Assert.Equal(new Version("1.0.1.0"), onlineServices.Version);
+            Assert.Equal(Path.Combine(Path.GetTempPath(), "sc_installer.exe"), onlineServices.LocalFilename);
+        }
+    }
+}
