@@ -113,9 +113,9 @@ namespace DownloadManager
 				{
 					ErrorForm.SetState(false, false);
 					ThrowError("MultipleInstances");
+					ShowError = false;
 					ShowErrorMessage(true);
 				}
-				ShowError = false;
 			}
 
 			if (ResetState)

@@ -16,6 +16,7 @@ namespace DownloadManager.Tests
     {
         private readonly List<string> dialogs = new List<string>();
         private volatile bool running;
+        private bool secondStart;
 
         public string[] Run(string[] args, DialogResult updateAnswer, DialogResult errorAnswer)
         {
@@ -41,8 +42,14 @@ namespace DownloadManager.Tests
             answerer.IsBackground = true;
             answerer.Start();
 
-            typeof(LauncherApp).Assembly.EntryPoint.Invoke(null, new object[] { args });
+            Thread main = new Thread(delegate() { typeof(LauncherApp).Assembly.EntryPoint.Invoke(null, new object[] { args }); });
+            main.Start();
+            bool ended = main.Join(TimeSpan.FromSeconds(90));
             running = false;
+            if (!ended)
+            {
+                throw new TimeoutException("the launcher did not end: " + string.Join(", ", dialogs));
+            }
             return dialogs.ToArray();
         }
 
@@ -50,6 +57,16 @@ namespace DownloadManager.Tests
         {
             if (!form.Modal || !form.Visible)
             {
+                return;
+            }
+            if (answer == DialogResult.None)
+            {
+                // Left open: a second launcher starts while the dialog is up.
+                if (!secondStart)
+                {
+                    secondStart = true;
+                    LauncherApp.ShowMultipleInstanceError = true;
+                }
                 return;
             }
             string record = form.GetType().Name;
@@ -133,6 +150,14 @@ namespace DownloadManager.Tests
                 "frmUpdate|" + S("UpdateRequiredInfo") + "|" + S("ButtonUpdate") + "|" + S("ButtonCancel"),
                 "frmError|" + S("ErrorGameRun") + "|" + S("ButtonOK"),
             }, dialogs);
+        }
+
+        [Fact]
+        public void ASecondStartDuringThePromptShowsMultipleInstances()
+        {
+            string[] dialogs = LauncherRun.InNewDomain(new string[0], DialogResult.None, DialogResult.Cancel);
+
+            Assert.Equal(new[] { "frmError|" + S("MultipleInstances") + "|" + S("ButtonOK") }, dialogs);
         }
     }
 }
