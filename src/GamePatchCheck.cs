@@ -129,7 +129,7 @@ namespace DownloadManager
 				{
 					checkState = PatchCheckState.PC_PARSING_XML;
 				}
-				Downloader.Instance.RemoveEventHandlers( XMLDownloadComplete, XMLDownloadError, null );
+				Downloader.Instance.RemoveEventHandlers( XMLDownloadCompleteDev, XMLDownloadErrorDev, null );
 			}
 			else
 			{

@@ -121,7 +121,7 @@ namespace DownloadManager
                     checkState = PatchCheckState.PC_PARSING_XML;
                 }
 
-                Downloader.Instance.RemoveEventHandlers(new DownloadComplete(this.XMLDownloadComplete), new DownloadError(this.XMLDownloadError), null);
+                Downloader.Instance.RemoveEventHandlers(new DownloadComplete(this.XMLDownloadCompleteDev), new DownloadError(this.XMLDownloadErrorDev), null);
             }
         }
 

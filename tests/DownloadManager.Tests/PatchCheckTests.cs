@@ -75,11 +75,10 @@ namespace DownloadManager.Tests
         }
 
         /// <summary>
-        /// Against the stand-in server: the launcher is up to date, the online-services client and
-        /// the game each have one patch, and the online-services patch is mandatory.
+        /// Runs the three checks against the stand-in server as the launcher does; returns whether
+        /// updates were found (null when the run ended without completing) and their type.
         /// </summary>
-        [Fact]
-        public void UpdateCheckerGathersThePatchesOfAllThreeChecks()
+        private static Tuple<bool?, UpdateType> RunUpdateCheck()
         {
             GameLauncher.Instance.Init("");
             Downloader.Instance.Init();
@@ -100,14 +99,53 @@ namespace DownloadManager.Tests
             {
                 UpdateChecker.Instance.PatchCheckCompleteCallback -= complete;
             }
+            return Tuple.Create(updatesAvailable, updateType);
+        }
 
-            Assert.True(updatesAvailable);
-            Assert.Equal(UpdateType.UT_MANDATORY, updateType);
+        /// <summary>
+        /// Against the stand-in server: the launcher is up to date, the online-services client and
+        /// the game each have one patch, and the online-services patch is mandatory.
+        /// </summary>
+        [Fact]
+        public void UpdateCheckerGathersThePatchesOfAllThreeChecks()
+        {
+            Tuple<bool?, UpdateType> result = RunUpdateCheck();
+
+            Assert.True(result.Item1);
+            Assert.Equal(UpdateType.UT_MANDATORY, result.Item2);
             Assert.Equal(new[] { PatchType.PT_SCUI, PatchType.PT_GAME },
                 UpdateChecker.Instance.PatchesToInstall.ConvertAll(p => p.PatchType).ToArray());
             Patch onlineServices = UpdateChecker.Instance.PatchesToInstall[0];
             Assert.Equal(new Version("1.0.1.0"), onlineServices.Version);
             Assert.Equal(Path.Combine(Path.GetTempPath(), "sc_installer.exe"), onlineServices.LocalFilename);
+        }
+
+        /// <summary>
+        /// Dev launcher and game lists are served (the dev game patch optional) and no dev
+        /// online-services list: each check reads its own list.
+        /// </summary>
+        [Fact]
+        public void ServedDevListsAreUsedAndTheOnlineServicesCheckFallsBackToProd()
+        {
+            string prod = Path.Combine(StandIns.Out, "www", "prod", "lan");
+            string dev = Path.Combine(StandIns.Out, "www", "dev", "lan");
+            Directory.CreateDirectory(dev);
+            File.Copy(Path.Combine(prod, "launcher_version.xml"), Path.Combine(dev, "launcher_version.xml"), true);
+            File.WriteAllText(Path.Combine(dev, "lanoire_version.xml"),
+                File.ReadAllText(Path.Combine(prod, "lanoire_version.xml")).Replace("mandatory", "optional"));
+            try
+            {
+                Tuple<bool?, UpdateType> result = RunUpdateCheck();
+
+                Assert.True(result.Item1);
+                Assert.Equal(new[] { UpdateType.UT_MANDATORY, UpdateType.UT_OPTIONAL },
+                    UpdateChecker.Instance.PatchesToInstall.ConvertAll(p => p.UpdateType).ToArray());
+                Assert.Equal(PatchType.PT_GAME, UpdateChecker.Instance.PatchesToInstall[1].PatchType);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(StandIns.Out, "www", "dev"), true);
+            }
         }
     }
 }
