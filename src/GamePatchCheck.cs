@@ -169,6 +169,7 @@ namespace DownloadManager
 			{
 				// Unlike the dev list, a failed production download ends the check with an error.
 				ThrowError( "ErrorBadXML" );
+				Downloader.Instance.RemoveEventHandlers( XMLDownloadComplete, XMLDownloadError, null );
 				return;
 			}
 

@@ -30,8 +30,8 @@ namespace DownloadManager
 
 	    public event PatchError ErrorCallback;
 
-		private string LauncherVersionXMLProd = "http://patches.example/prod/lan/launcher_version.xml";
-		private string LauncherVersionXMLDev = "http://patches.example/dev/lan/launcher_version.xml";
+		private string LauncherVersionXMLProd = "https://patches.example/prod/lan/launcher_version.xml";
+		private string LauncherVersionXMLDev = "https://patches.example/dev/lan/launcher_version.xml";
 		
 		private string LauncherExeLocation = "";
 
@@ -130,6 +130,7 @@ namespace DownloadManager
             if (status != DownloadCompleteStatus.DL_STATUS_COMPLETE)
             {
                 ThrowError("ErrorBadXML");
+                Downloader.Instance.RemoveEventHandlers(new DownloadComplete(this.XMLDownloadComplete), new DownloadError(this.XMLDownloadError), null);
             }
             else
             {
@@ -243,6 +244,10 @@ namespace DownloadManager
 			upToDate = true;
 
 			System.Version launcherExeVersion = CheckLauncherExeVersion();
+			if (checkError)
+			{
+				return;
+			}
 			
 			if(patches.Count > 0 )
 			{

@@ -74,8 +74,8 @@ namespace DownloadManager
 		// Current state of the checker.
 		private PatchCheckState checkState;
 
-		private string PRIRETIAVersionXMLProd = "http://patches.example/prod/socialclub/sc_installer_version.xml";
-		private string PRIRETIAVersionXMLDev  = "http://patches.example/dev/socialclub/sc_installer_version_2.xml";
+		private string PRIRETIAVersionXMLProd = "https://patches.example/prod/socialclub/sc_installer_version.xml";
+		private string PRIRETIAVersionXMLDev  = "https://patches.example/dev/socialclub/sc_installer_version_2.xml";
         private string PRIRETIAVersionXMLUsed = "";
 		private string RGSCDLLLocation = "";
 
@@ -169,6 +169,7 @@ namespace DownloadManager
 			{
 				// error downloading the xml file.
 				ThrowError("ErrorBadXML");
+				Downloader.Instance.RemoveEventHandlers(XMLDownloadComplete, XMLDownloadError, null);
 				return;
 			}
 			
@@ -346,6 +347,7 @@ namespace DownloadManager
 				localKey = localKey.OpenSubKey(@"SOFTWARE\Wow6432Node\Solvitra Games\Solvitra Games Social Club");
 				TempInstallPath = (string)localKey.GetValue("InstallFolder");
 				tempVersionString = (string)localKey.GetValue("Version");
+				localKey.Close();
 			}
 			catch (Exception)
 			{
@@ -361,6 +363,7 @@ namespace DownloadManager
 					localKey = localKey.OpenSubKey(@"SOFTWARE\Solvitra Games\Solvitra Games Social Club");
 					TempInstallPath = (string)localKey.GetValue("InstallFolder");
 					tempVersionString = (string)localKey.GetValue("Version");
+					localKey.Close();
 				}
 				catch (Exception)
 				{
@@ -368,8 +371,14 @@ namespace DownloadManager
 				}
 			}
 			
+			// With no client installed, its version is 0.0 and its patch is needed.
+			if (string.IsNullOrEmpty(tempVersionString))
+			{
+				tempVersionString = "0.0";
+			}
+
 			// Save whatever we got.
-			RGSCDLLLocation = Path.Combine(TempInstallPath, "socialclub.dll");
+			RGSCDLLLocation = Path.Combine(TempInstallPath ?? "", "socialclub.dll");
 			
 			// Get the version from the file.
 			System.Version returnVersion;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Win32;
 using Xunit;
 
 namespace DownloadManager.Tests
@@ -118,6 +119,34 @@ namespace DownloadManager.Tests
             Patch onlineServices = UpdateChecker.Instance.PatchesToInstall[0];
             Assert.Equal(new Version("1.0.1.0"), onlineServices.Version);
             Assert.Equal(Path.Combine(Path.GetTempPath(), "sc_installer.exe"), onlineServices.LocalFilename);
+        }
+
+        /// <summary>
+        /// Without the online-services client's registry entries, its patch is needed.
+        /// </summary>
+        [Fact]
+        public void AnOnlineServicesClientThatIsNotInstalledGetsItsPatch()
+        {
+            const string key = "SOFTWARE\\Solvitra Games\\Solvitra Games Social Club";
+            string folder = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\" + key, "InstallFolder", null);
+            string version = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\" + key, "Version", null);
+            Registry.LocalMachine.DeleteSubKeyTree(key);
+            try
+            {
+                Tuple<bool?, UpdateType> result = RunUpdateCheck();
+
+                Assert.True(result.Item1);
+                Assert.Equal(PatchType.PT_SCUI, UpdateChecker.Instance.PatchesToInstall[0].PatchType);
+            }
+            finally
+            {
+                using (RegistryKey restored = Registry.LocalMachine.CreateSubKey(key))
+                {
+                    restored.SetValue("InstallFolder", folder);
+                    restored.SetValue("Version", version);
+                    restored.Flush();
+                }
+            }
         }
 
         /// <summary>
