@@ -65,6 +65,7 @@ namespace DownloadManager
 
         private static GameCommunication _instance;
         private const int BUFFER_SIZE = 4096;
+        private const int ERROR_PIPE_CONNECTED = 535;
         /// <summary>
         /// The game has to open this exact name, so changing it here alone breaks the link.
         /// </summary>
@@ -215,9 +216,9 @@ namespace DownloadManager
                 if (!handle.IsInvalid)
                 {
                     int rval = ConnectNamedPipe(handle, System.IntPtr.Zero);
-                    // Zero means the connect failed. That instance is closed and a fresh one is
-                    // created on the next pass.
-                    if (rval == 0)
+                    // Zero means the connect failed, unless the game connected before the call. A
+                    // failed instance is closed and a fresh one is created on the next pass.
+                    if (rval == 0 && Marshal.GetLastWin32Error() != ERROR_PIPE_CONNECTED)
                     {
                         handle.Close();
                     }
@@ -229,6 +230,7 @@ namespace DownloadManager
                         {
                             connectedClient = new GameClient();
                             connectedClient.handle = handle;
+                            connectedClient.stream = new FileStream(handle, FileAccess.ReadWrite, BUFFER_SIZE, true);
                         }
                         isConnected = true;
                         Thread messageThread = new Thread(ReadFromPipe);
@@ -245,8 +247,6 @@ namespace DownloadManager
 
         public void ReadFromPipe()
         {
-            connectedClient.stream = new FileStream(connectedClient.handle, FileAccess.ReadWrite, BUFFER_SIZE, true);
-
             byte[] buffer = new byte[BUFFER_SIZE];
 
             while(true)
@@ -277,6 +277,11 @@ namespace DownloadManager
                             // is not pulled into this one. Example: a 5000-byte payload arrives as
                             // 4096 and then 904.
                             int m = connectedClient.stream.Read(buffer, 0, System.Math.Min(num_bytes - bytes, BUFFER_SIZE));
+                            if (m == 0)
+                            {
+                                //The game closed its end partway through the message.
+                                throw new EndOfStreamException();
+                            }
                             stream.Write(buffer, 0, m);
                             bytes += m;
                         } while (bytes < num_bytes);
@@ -321,13 +326,18 @@ namespace DownloadManager
 
         /// <summary>
         /// Uses the same framing as the reader and flushes so the game gets the whole message at
-        /// once. The caller must make sure a client is connected.
+        /// once. The message is dropped when the client has gone.
         /// </summary>
         public void WriteToPipe(byte[] message)
         {
             //Lock our lock, we should only ever have one connection to the game.
             lock (clientLock)
             {
+                if (connectedClient == null)
+                {
+                    return;
+                }
+
                 byte[] length = BitConverter.GetBytes(message.Length);
                 connectedClient.stream.Write(length, 0, 4);
                 connectedClient.stream.Write(message, 0, message.Length);

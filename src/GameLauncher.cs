@@ -177,6 +177,7 @@ namespace DownloadManager
                 RegistryKey key = Registry.LocalMachine;
                 key = key.OpenSubKey("SOFTWARE\\Wow6432Node\\Solvitra Games\\L.A. Noire");
                 executablePath = (string)key.GetValue("InstallDir");
+                key.Close();
             }
             catch (Exception e)
             {
@@ -188,6 +189,7 @@ namespace DownloadManager
                     RegistryKey key = Registry.LocalMachine;
                     key = key.OpenSubKey("SOFTWARE\\Solvitra Games\\L.A. Noire");
                     executablePath = (string)key.GetValue("InstallDir");
+                    key.Close();
                 }
                 catch (Exception e)
                 {
@@ -230,7 +232,7 @@ namespace DownloadManager
                 return false;
             }
 
-            gameProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(executablePath);
+            gameProcess.StartInfo.WorkingDirectory = executablePath;
             gameProcess.StartInfo.FileName = executablePath + "\\LANLauncher.exe";
             gameProcess.StartInfo.Arguments = "-SkipPatchCheck " + gameCommandlineArguments;
 

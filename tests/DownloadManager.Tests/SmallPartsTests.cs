@@ -65,7 +65,7 @@ namespace DownloadManager.Tests
     public class GameLauncherTests
     {
         [Fact]
-        public void TheGameGetsTheLauncherArgumentsAfterSkipPatchCheck()
+        public void TheGameStartsInItsFolderWithTheLauncherArgumentsAfterSkipPatchCheck()
         {
             string argsFile = Path.Combine(StandIns.GameFolder, "LANLauncher.exe.args");
             File.Delete(argsFile);
@@ -76,6 +76,7 @@ namespace DownloadManager.Tests
             StandIns.WaitFor(() => File.Exists(argsFile));
 
             Assert.StartsWith("-SkipPatchCheck -windowed -lang de", File.ReadAllText(argsFile));
+            Assert.Equal(StandIns.GameFolder, File.ReadAllText(Path.Combine(StandIns.GameFolder, "LANLauncher.exe.cwd")));
         }
 
         [Fact]
