@@ -96,7 +96,7 @@ namespace DownloadManager
 			string value = "";
 			try
 			{
-				value = resourceManager.GetString( code );
+				value = resourceManager.GetString( code ) ?? "";
 				// Resources store line breaks as the two characters backslash and n; this turns
 				// them into real newlines.
 				value = value.Replace( "\\n", "\n" );
