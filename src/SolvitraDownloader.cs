@@ -11,7 +11,7 @@ namespace DownloadManager
     {  
         #region IDownloader
         public string DownloadFilename { get { return downloadFilename; } set { downloadFilename = value; } }
-        public string DownloadToken { get { return downloadToken; } set { downloadToken = ""; } }
+        public string DownloadToken { get { return downloadToken; } set { downloadToken = value; } }
         public string Status { get { return status; } set { status = value; OnPropertyChanged("Status"); } }
         public string Error { get { return error; } set { error = value; OnPropertyChanged("Error"); } }
         public int Progress { get { return progress; } set { progress = value; OnPropertyChanged("Progress"); } }
@@ -187,7 +187,7 @@ namespace DownloadManager
                 {
                     try
                     {
-                        int startPos = 0;
+                        long startPos = 0;
                         bool hasExistingFile = false;
                         if (File.Exists(currentPatch.LocalFilename))
                         {
@@ -203,10 +203,10 @@ namespace DownloadManager
                             else
                             {
                                 FileStream fs = new FileStream(currentPatch.LocalFilename, FileMode.Open);
-                                startPos = Convert.ToInt32(fs.Length);
+                                startPos = fs.Length;
                                 bytesRead += startPos;
 
-                                if (fs.Length >= currentPatch.ContentLength)
+                                if (currentPatch.ContentLength > 0 && fs.Length >= currentPatch.ContentLength)
                                 {
                                     hasExistingFile = true;
                                 }
@@ -227,7 +227,7 @@ namespace DownloadManager
                             httpReq.KeepAlive = false;
                             if (startPos > 0 && currentPatch.ContentLength > 0 && currentPatch.UpdateProgress)
                             {
-                                httpReq.AddRange(startPos, Convert.ToInt32(currentPatch.ContentLength));
+                                httpReq.AddRange(startPos, currentPatch.ContentLength);
                             }
                             
                             httpReq.Credentials = CredentialCache.DefaultCredentials;
@@ -236,8 +236,10 @@ namespace DownloadManager
 
                                 responseStream = httpResp.GetResponseStream();
 
-                                if (startPos == 0)
+                                // Without a range answer the whole file comes, so it replaces the part.
+                                if (httpResp.StatusCode != HttpStatusCode.PartialContent)
                                 {
+                                    bytesRead -= startPos;
                                     localStream = new FileStream(currentPatch.LocalFilename, FileMode.Create, FileAccess.Write, FileShare.None);                                    
                                 }
                                 else
@@ -258,7 +260,7 @@ namespace DownloadManager
                                         long currentBytesRead = bytesRead / 1;
                                         long totalBytesReceived = totalBytes / 1;
 
-                                        double percentage = currentBytesRead * 100 / totalBytesReceived;
+                                        double percentage = (totalBytesReceived > 0) ? currentBytesRead * 100 / totalBytesReceived : 0;
                                         this.Progress = (int)percentage;
 
                                         if (ProgressCallback != null) { ProgressCallback(Progress); }

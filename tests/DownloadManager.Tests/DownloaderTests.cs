@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Threading;
 using Xunit;
 
 namespace DownloadManager.Tests
@@ -96,6 +99,63 @@ namespace DownloadManager.Tests
             }
 
             Download(patch);
+
+            Assert.Equal(DownloadCompleteStatus.DL_STATUS_COMPLETE, status);
+            Assert.Equal(served, File.ReadAllBytes(patch.LocalFilename));
+        }
+
+        /// <summary>
+        /// A part of another file lies in place. A server on this machine refuses HEAD, so the size
+        /// is unknown, and answers every GET with the whole file.
+        /// </summary>
+        [Fact]
+        public void APartFileIsReplacedWhenTheServerGivesNoSize()
+        {
+            byte[] served = Served("prod/lan/lanoire_patch.exe");
+            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port + "/";
+            portFinder.Stop();
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Thread serving = new Thread(delegate()
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        if (context.Request.HttpMethod == "HEAD")
+                        {
+                            context.Response.StatusCode = 405;
+                        }
+                        else
+                        {
+                            context.Response.ContentLength64 = served.Length;
+                            context.Response.OutputStream.Write(served, 0, served.Length);
+                        }
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // The server was closed.
+                }
+            });
+            serving.IsBackground = true;
+            serving.Start();
+            Patch patch = GamePatch("");
+            patch.PatchURL = url + "lanoire_patch.exe";
+            File.WriteAllBytes(patch.LocalFilename, new byte[served.Length / 2]);
+            try
+            {
+                Download(patch);
+            }
+            finally
+            {
+                server.Close();
+            }
 
             Assert.Equal(DownloadCompleteStatus.DL_STATUS_COMPLETE, status);
             Assert.Equal(served, File.ReadAllBytes(patch.LocalFilename));
