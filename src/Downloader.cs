@@ -130,14 +130,14 @@ namespace DownloadManager
             PatchQueue = new Queue<Patch>();
             Downloaders = new List<IDownloader>(2);
             ArvatoDownloader arvatoDownloader = new ArvatoDownloader();
-            SolvitraDownloader rockDownloader = new SolvitraDownloader();
+            SolvitraDownloader solvitraDownloader = new SolvitraDownloader();
             arvatoDownloader.CompleteCallback += new DownloadComplete(DownloadComplete);
             arvatoDownloader.ErrorCallback += new DownloadError(DownloadError);
             arvatoDownloader.ProgressCallback += new DownloadProgress(DownloadProgress);
-            rockDownloader.CompleteCallback += new DownloadComplete(DownloadComplete);
-            rockDownloader.ErrorCallback += new DownloadError(DownloadError);
-            rockDownloader.ProgressCallback += new DownloadProgress(DownloadProgress);
-            Downloaders.Add(rockDownloader);
+            solvitraDownloader.CompleteCallback += new DownloadComplete(DownloadComplete);
+            solvitraDownloader.ErrorCallback += new DownloadError(DownloadError);
+            solvitraDownloader.ProgressCallback += new DownloadProgress(DownloadProgress);
+            Downloaders.Add(solvitraDownloader);
             Downloaders.Add(arvatoDownloader);
         }
 

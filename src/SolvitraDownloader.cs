@@ -93,8 +93,8 @@ namespace DownloadManager
         private bool CheckExeHash(string filename)
         {
             string sha1String = "";
-            string patchUrl = this.CurrentPatch.SHA1Hash;
-            if (String.IsNullOrEmpty(patchUrl))
+            string expectedHash = this.CurrentPatch.SHA1Hash;
+            if (String.IsNullOrEmpty(expectedHash))
             {
                 return true;
             }
@@ -115,7 +115,7 @@ namespace DownloadManager
             }
             fileStream.Close();
 
-            if (sha1String == patchUrl)
+            if (sha1String == expectedHash)
             {
                 return true;
             }
@@ -257,10 +257,7 @@ namespace DownloadManager
 
                                     if (currentPatch.UpdateProgress)
                                     {
-                                        long currentBytesRead = bytesRead / 1;
-                                        long totalBytesReceived = totalBytes / 1;
-
-                                        double percentage = (totalBytesReceived > 0) ? currentBytesRead * 100 / totalBytesReceived : 0;
+                                        double percentage = (totalBytes > 0) ? bytesRead * 100 / totalBytes : 0;
                                         this.Progress = (int)percentage;
 
                                         if (ProgressCallback != null) { ProgressCallback(Progress); }
