@@ -212,10 +212,10 @@ namespace DownloadManager
 
             while (isRunning)
             {
-                SafeFileHandle handle = CreateNamedPipe(PipeName, 1073741827, 0, 255, 4096, 4096, 0, ptrSa);
+                SafeFileHandle handle = CreateNamedPipe(PipeName, 1073741827, 0, 255, BUFFER_SIZE, BUFFER_SIZE, 0, ptrSa);
                 if (!handle.IsInvalid)
                 {
-                    int rval = ConnectNamedPipe(handle, System.IntPtr.Zero);
+                    int rval = ConnectNamedPipe(handle, IntPtr.Zero);
                     // Zero means the connect failed, unless the game connected before the call. A
                     // failed instance is closed and a fresh one is created on the next pass.
                     if (rval == 0 && Marshal.GetLastWin32Error() != ERROR_PIPE_CONNECTED)
@@ -276,7 +276,7 @@ namespace DownloadManager
                             // Never asks for more than what remains, so the next message's header
                             // is not pulled into this one. Example: a 5000-byte payload arrives as
                             // 4096 and then 904.
-                            int m = connectedClient.stream.Read(buffer, 0, System.Math.Min(num_bytes - bytes, BUFFER_SIZE));
+                            int m = connectedClient.stream.Read(buffer, 0, Math.Min(num_bytes - bytes, BUFFER_SIZE));
                             if (m == 0)
                             {
                                 //The game closed its end partway through the message.

@@ -139,14 +139,14 @@ namespace DownloadManager
             {
                 if (isLaunched && gameProcess != null)
                 {
-                    isRunning = (gameProcess.HasExited) ? false : true;
+                    isRunning = !gameProcess.HasExited;
                 }
                 else
                 {
                     isRunning = false;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 isRunning = false;
             }
@@ -179,7 +179,7 @@ namespace DownloadManager
                 executablePath = (string)key.GetValue("InstallDir");
                 key.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             if(String.IsNullOrEmpty(executablePath))
@@ -191,7 +191,7 @@ namespace DownloadManager
                     executablePath = (string)key.GetValue("InstallDir");
                     key.Close();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
@@ -223,11 +223,7 @@ namespace DownloadManager
         /// </summary>
         public bool LaunchGame(bool offlineMode)
         {
-            bool result;
-
-            result = FindGameRegistryEntry();
-
-            if(!result)
+            if(!FindGameRegistryEntry())
             {
                 return false;
             }
@@ -242,7 +238,7 @@ namespace DownloadManager
                 // as "ErrorGameRun".
                 isLaunched = gameProcess.Start();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 isLaunched = false;
             }
