@@ -70,12 +70,12 @@ namespace DownloadManager
 
 		public static AdminRightState CheckAdminRights()
 		{
-            System.Security.Principal.WindowsIdentity currentUser = System.Security.Principal.WindowsIdentity.GetCurrent();
-			System.Security.Principal.WindowsPrincipal principal = new System.Security.Principal.WindowsPrincipal(currentUser);
+            WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
+			WindowsPrincipal principal = new WindowsPrincipal(currentUser);
 
 			if (!principal.IsInRole(WindowsBuiltInRole.Administrator))
 			{
-				object value = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System", "EnableLUA", null);
+				object value = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System", "EnableLUA", null);
 				if (value == null)
 				{
 					return AdminRightState.ARS_STANDARD_USER_NO_UAC;
@@ -198,7 +198,7 @@ namespace DownloadManager
 			bool checkingForUpdates = UpdateChecker.Instance.IsCheckingUpdates;
 			bool installingUpdates = Installer.Instance.Installing;
 			bool downloadingUpdates = ((Downloader.Instance.Active) || (Downloader.Instance.Downloading));
-			bool gameRunning = (GameLauncher.Instance.IsGameRunning ? true : launchingGame);
+			bool gameRunning = (GameLauncher.Instance.IsGameRunning || launchingGame);
 			bool patchesWaiting = ((PatchList.Count > 0) || (PatchingGame));
 
 			if (!installingUpdates && !downloadingUpdates && !gameRunning && !patchesWaiting && !checkingForUpdates && !UserInterventionRequired && !ShowError && !RestartGame)
@@ -362,13 +362,13 @@ namespace DownloadManager
 						string downloadToken = splitString[2];
 						string sku = splitString[1];
 
-						Patch game = new Patch();
-						game.DownloadToken = downloadToken;
-						game.SkuName = sku;
-						game.UpdateProgress = true;
-						game.NotifyOnCompletion = true;
-						game.DeleteOnCompletion = true;
-						PatchList.Enqueue(game);
+						Patch dlcPatch = new Patch();
+						dlcPatch.DownloadToken = downloadToken;
+						dlcPatch.SkuName = sku;
+						dlcPatch.UpdateProgress = true;
+						dlcPatch.NotifyOnCompletion = true;
+						dlcPatch.DeleteOnCompletion = true;
+						PatchList.Enqueue(dlcPatch);
 
 						if (!PatchGame)
 						{

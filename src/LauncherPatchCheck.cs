@@ -294,12 +294,11 @@ namespace DownloadManager
         #region XML Parsing code
 		private System.Version CheckLauncherExeVersion()
 		{
-            string exeLocation = LauncherExeLocation;
 			System.Version exeVersion = null;
 
-            if (File.Exists(exeLocation))
+            if (File.Exists(LauncherExeLocation))
             {
-                FileVersionInfo info = FileVersionInfo.GetVersionInfo(exeLocation);
+                FileVersionInfo info = FileVersionInfo.GetVersionInfo(LauncherExeLocation);
                 exeVersion = new System.Version(info.FileMajorPart, info.FileMinorPart, info.FileBuildPart, info.FilePrivatePart);
             }
             else
